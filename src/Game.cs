@@ -178,7 +178,7 @@ public class Game : MonoBehaviour {
 		while (comboIsOnTransition) yield return 0;
 
 		comboIsOnTransition = true;
-        Global.fx.CreateFx(Global.msg.messages[MessageType.Combo].t, SpriteOrienation.None, comboModifier > 1 ? EffectFamily.UpSuccess : EffectFamily.UpMiss);
+        Global.fx.CreateFx(Global.msg.messages[MessageType.Combo].t, SpriteOrienation.None, comboModifier > 1 ? EffectFamily.ComboFlashUp : EffectFamily.ComboFlashDown);
 		yield return StartCoroutine(Global.msg.UpdateText(MessageType.Combo, _text, _fx, 0.3F, 0.2F, 0.33F));
 		comboIsOnTransition = false;
 

@@ -187,7 +187,7 @@ public class Global : MonoBehaviour {
 	public void Init () {
 		dat.Init();
 
-		if(sceneType != SceneType.Menu) {
+		if(sceneType != SceneType.Startup) {
 			tunnel.Init(sceneType);
 			snd.Init(sceneType);
 		}

@@ -356,6 +356,11 @@ public class Sound : MonoBehaviour
 
             }
 
+            //Debug bars
+            if (debug)
+                foreach (SpectrumPoint point in track.spectrumPoints)
+                    point.debugBar = (Transform)Instantiate(spectrumBarPrefab, Vector3.zero, Quaternion.identity);
+
             //Data
             track.beatData = new BeatData();
             track.beatData.beatPoints = new List<BeatPoint>();

@@ -675,7 +675,7 @@ public class HUD : MonoBehaviour
 
     #region Screen transition
     //! Screen fading with optional level loading
-    public IEnumerator ScreenFadeAndLoad(EaseType _type, float _waitTime, string _level)
+    public IEnumerator ScreenFadeAndLoad(EaseType _type, float _waitTime, string _level = null)
     {
         screenBlack.renderer.enabled = true;
         screenBlack.collider.enabled = true;
@@ -851,8 +851,8 @@ public class HUD : MonoBehaviour
     {
         ScreenScaleTune(screenBlack);
         ScreenScaleTune(screenOverlay);
-        if (planeUpper != null) planeUpper.GetComponent<AtlasPlane>().Process(0.25f * (float)Global.tunnel.config.colorPlayer);
-        if (planeLower != null) planeLower.GetComponent<AtlasPlane>().Process(0.25f * (float)Global.tunnel.config.colorPlayer);
+        if (planeUpper != null) planeUpper.GetComponent<AtlasPlane>().Process(0.25f * Global.tunnel.config.colorPlayer);
+        if (planeLower != null) planeLower.GetComponent<AtlasPlane>().Process(0.25f * Global.tunnel.config.colorPlayer);
         // Without shader it is needed, in other case it gives overlay effect for static background
 		UpdateOverlay();
     }

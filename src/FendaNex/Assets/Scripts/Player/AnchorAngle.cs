@@ -1,0 +1,5 @@
+public class AnchorAngle
+{
+    public bool enabled;
+    public float value;
+}

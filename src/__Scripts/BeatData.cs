@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+[System.Serializable]
+public class BeatData
+{
+	public List<BeatPoint> beatPoints;
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+[System.Serializable]
+public class EventData
+{
+	public List<EventPoint> eventPoints;
+}

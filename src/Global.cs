@@ -80,6 +80,7 @@ public class Global : MonoBehaviour {
 
 		if(pauseIsOn) snd.src[snd.mainSrcIndex].volume = 0;
 		gameTimeScale = pauseIsOn ? 0 : 1;
+		snd.src[snd.mainSrcIndex].pitch = gameTimeScale;
 	}
 
 	public void TrackTextUpdate () {

@@ -65,7 +65,8 @@ public static class Scenes
 		button.aspectCorrect = AspectCorrectType.Position;
 	}
 
-	static void BuildGlobal()
+	// the recorder's takes only what the recorder reads: Global with its Config, and Data
+	static void BuildGlobal(bool _game)
 	{
 		GameObject go = new GameObject("_global");
 
@@ -73,6 +74,9 @@ public static class Scenes
 		global.config = new Config { platform = PlatformType.Android, version = "1.0", online = OnlineStatus.Real, markFirstAnchor = true };
 		configure(global.config);
 		global.flyingTextPrefab = Engine.MakePrefab(new GameObject("flyingText"));
+		go.AddComponent<Data>();
+		BuildCameras();
+		if (!_game) return;
 
 		go.AddComponent<Messager>();
 		go.AddComponent<Tool>();
@@ -97,8 +101,10 @@ public static class Scenes
 		};
 
 		go.AddComponent<EventManager>();
-		go.AddComponent<Data>();
+	}
 
+	static void BuildCameras()
+	{
 		// the main camera, moved by the tunnel
 		Transform cam = Node("_camera", null, Vector3.zero).transform;
 		Node("_cameraTunnel", cam, Vector3.zero).AddComponent<Camera>();
@@ -136,7 +142,7 @@ public static class Scenes
 
 	static void BuildStartup()
 	{
-		BuildGlobal();
+		BuildGlobal(true);
 		Transform hud = Hud();
 		for (int i = 0; i < 4; i++)
 			Button(hud, ButtonType.Skip, i, MenuType.Startup, ButtonStatus.Hidden, -0.3f + 0.2f * i, -0.2f, 20 + i);
@@ -146,7 +152,7 @@ public static class Scenes
 
 	static void BuildMenu()
 	{
-		BuildGlobal();
+		BuildGlobal(true);
 		Transform hud = Hud();
 		Button(hud, ButtonType.SelectTrack, -1, MenuType.Main, ButtonStatus.Active, -0.35f, 0f, 1);
 		Button(hud, ButtonType.SelectTrack, 1, MenuType.Main, ButtonStatus.Active, 0.35f, 0f, 2);
@@ -176,7 +182,7 @@ public static class Scenes
 
 	static void BuildGame()
 	{
-		BuildGlobal();
+		BuildGlobal(true);
 		Transform hud = Hud();
 		for (int i = 1; i <= 4; i++)
 			Button(hud, ButtonType.SwitchProfile, i, MenuType.Game, i == 1 ? ButtonStatus.Disabled : ButtonStatus.Active, 0.4f, 0.25f - 0.1f * i, 40 + i);
@@ -212,7 +218,7 @@ public static class Scenes
 
 	static void BuildRecorder()
 	{
-		BuildGlobal();
+		BuildGlobal(false);
 
 		GameObject beatMarker = Prefab("beatMarker");
 		beatMarker.AddComponent<BeatMarker>().beatPoint = new BeatPoint();

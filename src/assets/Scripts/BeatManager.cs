@@ -363,7 +363,6 @@ public class BeatManager : MonoBehaviour
 		}
 		  
 		beatMarkersGroup = new GameObject("beatMarkersGroup").transform;
-        eventMarkersGroup = new GameObject("eventMarkersGroup").transform;
         
 		foreach (BeatPoint _bp in beatData.beatPoints)
 		{

@@ -65,7 +65,7 @@ public static class Scenes
 		button.aspectCorrect = AspectCorrectType.Position;
 	}
 
-	// the recorder's takes only what the recorder reads: Global with its Config, and Data
+	// every scene's _global; the recorder's holds only what the recorder reads: Global with its Config, and Data
 	static void BuildGlobal(bool _game)
 	{
 		GameObject go = new GameObject("_global");

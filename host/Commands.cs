@@ -121,6 +121,7 @@ public static class Commands
 		if (BeatManager.mgr != null)
 		{
 			BeatManager m = BeatManager.mgr;
+			if (m.srcMain == null) return s.ToString(); // before the level's first frame: no track yet
 			s.AppendFormat(invariant, "track {0}: {1} beats, {2} events, at sample {3} of {4}\n", m.trackIndex, m.beatData.beatPoints.Count, m.eventData.eventPoints.Count, m.srcMain.timeSamples, m.srcMain.clip.samples);
 			foreach (BeatPoint p in m.beatData.beatPoints) s.AppendFormat(invariant, "beat {0} {1} {2} {3} {4}\n", p.index, p.sample, p.profile, p.shape, p.angleIndex);
 			foreach (EventPoint p in m.eventData.eventPoints) s.AppendFormat(invariant, "event {0} {1} {2} {3} {4}\n", p.index, p.sample, p.type, p.keyFirst, p.keySecond);
@@ -137,7 +138,7 @@ public static class Commands
 			s.Append("buttons:").Append(string.Concat(active.OrderBy(_b => _b.type).ThenBy(_b => _b.key).Select(_b => " " + _b.type + " " + _b.key))).Append('\n');
 		}
 
-		if (Game.my != null)
+		if (Game.my != null && GameObject.Find("_anchorRoot") != null) // the trap is made in the first frame
 		{
 			Game g = Game.my;
 			int score = (int)typeof(Game).GetField("score", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(g);

@@ -24,6 +24,7 @@ public class GameTests
 	static void StartTrack(int _track)
 	{
 		Play.Start("game", new[] { "tutorialIsFinished=1", "track=" + _track });
+		Assert.StartsWith("level game", Play.Do("show"));
 		Play.Do("wait 2");
 	}
 

@@ -9,6 +9,7 @@ public class RecorderTests
 	{
 		Scenes.recorderTrack = 1;
 		Play.Start("recorder", null, null, false, _assets);
+		Assert.StartsWith("level recorder", Play.Do("show"));
 		Play.Do("wait 0.5");
 		return BeatManager.mgr;
 	}

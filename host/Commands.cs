@@ -138,12 +138,13 @@ public static class Commands
 			s.Append("buttons:").Append(string.Concat(active.OrderBy(_b => _b.type).ThenBy(_b => _b.key).Select(_b => " " + _b.type + " " + _b.key))).Append('\n');
 		}
 
-		if (Game.my != null && GameObject.Find("_anchorRoot") != null) // the trap is made in the first frame
+		GameObject anchorRoot = GameObject.Find("_anchorRoot"); // the trap, made in the game's first frame
+		if (Game.my != null && anchorRoot != null)
 		{
 			Game g = Game.my;
 			int score = (int)typeof(Game).GetField("score", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(g);
 			s.AppendFormat(invariant, "score {0}, combo x{1}, accuracy {2}/{3}, profile {4}, trap angle {5:F0}\n",
-				score, g.comboModifier, g.accuracyCurrent, g.accuracyComplete, Game.player.profile, GameObject.Find("_anchorRoot").transform.localRotation.eulerAngles.z);
+				score, g.comboModifier, g.accuracyCurrent, g.accuracyComplete, Game.player.profile, anchorRoot.transform.localRotation.eulerAngles.z);
 			foreach (Row row in Game.spawner.rows.Where(_r => _r.status == Status.Active))
 				s.Append("orbs:").Append(string.Concat(row.rhythmOrbs.Where(_o => _o.status == Status.Active).Select(_o => string.Format(invariant, " {0:F0}", _o.angle))))
 					.AppendFormat(invariant, " ({0:F0}% of the way)\n", 100 * row.rhythmOrbs[0].counter);

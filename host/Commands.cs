@@ -40,7 +40,7 @@ public static class Commands
 				case "quit": Engine.quit = true; return "";
 			}
 		}
-		catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+		catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException || e is ArgumentException)
 		{
 			return "bad command: " + _line + "\n";
 		}

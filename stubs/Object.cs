@@ -133,6 +133,7 @@ namespace UnityEngine
 		internal bool started;
 
 		public Coroutine StartCoroutine(IEnumerator _routine) { return Engine.StartCoroutine(this, _routine); }
+		public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
 
 		internal override void OnAwake() { Engine.Message(this, "Awake"); }
 

@@ -124,11 +124,12 @@ public class MenuTests
 		Assert.True(Play.Pressable(ButtonType.Replay, 0) && Play.Pressable(ButtonType.BackToMenu, 0));
 		Assert.False(Play.Pressable(ButtonType.SwitchProfile, 2));
 
-		Play.Do("tap Sensitivity 4", "wait 1");
+		Play.Do("tap Sensitivity 4", "wait 1", "tap Sensitivity 4", "wait 1");
 		Assert.Equal(4, Global.use.swipeSensitivity);
 		Assert.Equal(4, PlayerPrefs.GetInt("swipeSensitivity"));
 		Assert.Equal("Sensitivity 4", Play.Text(MessageType.Note));
 		Assert.Equal(37, Play.Button(ButtonType.Sensitivity, 4).atlas.spriteIndex);
+		Assert.Equal(36, Play.Button(ButtonType.Sensitivity, 1).atlas.spriteIndex);
 
 		Play.Do("tap Pause 1", "wait 1.5");
 		Assert.Equal(1f, Global.use.gameTimeScale);

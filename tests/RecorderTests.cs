@@ -24,6 +24,8 @@ public class RecorderTests
 
 		Play.Do("key w", "wait 0.5", "key w", "wait 0.5", "key w", "key e");
 		Assert.Equal(39, manager.beatData.beatPoints.Count);
+		Assert.DoesNotContain(Engine.sceneObjects, _o => _o.GetComponent<BeatMarker>() != null && _o.transform.childCount == 0);
+		Assert.Contains(Engine.sceneObjects, _o => _o.GetComponent<EventMarker>() != null && _o.GetComponent<EventMarker>().eventPoint.sample > 0 && _o.GetComponent<EventMarker>().eventPoint.type == GameEventType.None);
 		string[] lines = File.ReadAllLines(Path.Combine(assets, "Resources/data/1_ArtistB_PickTheBass.txt"));
 		Assert.Equal("0 " + manager.beatData.beatPoints[0].sample + " Single Circle 0", lines[0]);
 		Assert.Equal(39, lines.Count(_l => _l != ""));
@@ -73,6 +75,20 @@ public class RecorderTests
 		Play.Do("wait 6");
 		Transform sprites = GameObject.Find("_sprites").transform;
 		Assert.Contains(Enumerable.Range(0, sprites.childCount), _i => sprites.GetChild(_i).renderer.enabled);
+		Assert.Empty(Engine.errors);
+
+		// a start block past the last beat plays nothing; a data file without beats plays nothing either
+		manager = Start(null);
+		manager.startBlock = 11;
+		manager.RewindTimeSample();
+		Play.Do("wait 1");
+		sprites = GameObject.Find("_sprites").transform;
+		Assert.DoesNotContain(Enumerable.Range(0, sprites.childCount), _i => sprites.GetChild(_i).renderer.enabled);
+
+		string assets = Play.CopyAssets();
+		File.WriteAllText(Path.Combine(assets, "Resources/data/1_ArtistB_PickTheBass.txt"), "\n");
+		Start(assets);
+		Play.Do("wait 0.5");
 		Assert.Empty(Engine.errors);
 	}
 }

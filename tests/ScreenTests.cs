@@ -72,6 +72,7 @@ public class ScreenTests
 		float distance = Global.tunnel.distance;
 		Play.Do("wait 1");
 		Assert.Equal(10f, Global.tunnel.distance - distance, 2);
+		Assert.True(Global.tunnel.mat.mainTextureOffset.x > 0f);  // the walls come towards the camera
 
 		Global.use.velocity = 0.5f;
 		Play.Do("wait 1");
@@ -113,6 +114,13 @@ public class ScreenTests
 		Play.Do("wait 0.8");
 		Assert.Equal(SpectrumPointStatus.Off, rings.status);
 		Assert.Equal(0f, Global.tunnel.mat.GetFloat("_InvertValue"));
+
+		// one second loud in band 0, where the menu's points are all turned off: none pops
+		File.Copy(Path.Combine(System.AppContext.BaseDirectory, "data", "band0.ogg"), Path.Combine(assets, "Resources/music/0_ArtistA_SoundOfSilence.ogg"), true);
+		Play.Start("menu", null, null, false, assets);
+		Play.Do("wait 0.5");
+		Assert.True(Global.snd.spectrum[0] >= Global.snd.track.spectrumPoints[0].cap);
+		Assert.All(Global.snd.track.spectrumPoints.Where(_p => !_p.enabled), _p => Assert.Equal(SpectrumPointStatus.Off, _p.status));
 	}
 
 	[Fact]

@@ -177,7 +177,7 @@ public class Sound : MonoBehaviour
         {
             foreach (SpectrumPoint point in track.spectrumPoints)
             {
-                if (!enabled)
+                if (!point.enabled)
                 {
                     point.value = 0.0f;
                     continue;

@@ -52,7 +52,7 @@ public class EventManager : MonoBehaviour
 	
 	public void ResetEvents(int _sample)
 	{
-		currentEventPointAdress = 0;
+		currentEventPointAdress = Global.snd.track.eventData.eventPoints.Count;
 		previousSample = _sample;
 		
 		for ( int i = 0; i < Global.snd.track.eventData.eventPoints.Count; i++ )

@@ -110,7 +110,7 @@ public class BeatManager : MonoBehaviour
 			}
 		}
 		
-		return 0;
+		return beatData.beatPoints.Count;
 	}
 	
 	public int GetFirstEventAdress(int _startSample)
@@ -123,7 +123,7 @@ public class BeatManager : MonoBehaviour
 			}
 		}
 		
-		return 0;
+		return eventData.eventPoints.Count;
 	}
 
     // Helpers:
@@ -151,8 +151,8 @@ public class BeatManager : MonoBehaviour
         currentBeatAdress = GetFirstBeatAdress( srcMain.timeSamples);
         currentEventAdress = GetFirstEventAdress( srcMain.timeSamples);
 
-        endOfBeats = false;
-        endOfEvents = false;
+        endOfBeats = currentBeatAdress >= beatData.beatPoints.Count;
+        endOfEvents = currentEventAdress >= eventData.eventPoints.Count;
 	}
 
 	private void Metronome()
@@ -517,6 +517,7 @@ public class BeatManager : MonoBehaviour
         
         tempt = Instantiate(beatMarkerPrefab, _pos, Quaternion.identity) as Transform;
 		tempt.parent = beatMarkersGroup;
+		FillBeatMarkerData(tempt, _bp);
 		
 		Debug.Log("Released #" + beatData.beatPoints.Count + " at " + _bp.sample  + " samples."  );
 	}
@@ -593,6 +594,7 @@ public class BeatManager : MonoBehaviour
         
         tempt = Instantiate(eventMarkerPrefab, _pos, eventMarkerRotation) as Transform;
 		tempt.parent = eventMarkersGroup;
+		FillEventMarkerData(tempt, _ep);
 		
 		Debug.Log("Released #" + eventData.eventPoints.Count + " at " + _ep.sample  + " samples."  );
 	}

@@ -576,8 +576,12 @@ public class Tesla : MonoBehaviour
 
     public void DisableAllBolts()
     {
+	    StopAllCoroutines();
 	    foreach (CBolt bolt in bolts)
+	    {
 		    bolt.bActive = false;
+		    bolt.t.renderer.enabled = false;
+	    }
 	}
 
 	IEnumerator MeshColorFade(Transform _t, Color _c, float _start, float _end, float _time)

@@ -115,7 +115,7 @@ public class TunnelManager : MonoBehaviour
 		if (!inited) return;
 
 		distance += FlightSpeed * Global.use.velocity * Global.use.gameTimeScale * Time.deltaTime;
-		mat.mainTextureOffset = new Vector2(-distance / (config.segmentWidth * config.segmentsPerU), 0f);
+		mat.mainTextureOffset = new Vector2(distance / (config.segmentWidth * config.segmentsPerU), 0f);
 		Bend();
 	}
 	#endregion

@@ -11,7 +11,7 @@ public class Tool : MonoBehaviour
         
         if(_easeType == EaseType.In)      { return Mathf.Lerp(0, 1, 1-Mathf.Cos(_t * Mathf.PI * 0.5f)); }
         
-        if(_easeType == EaseType.Out)      { return Mathf.Lerp(0, 1, Mathf.Sin(_t * Mathf.PI * 0.5f)); }
+        if(_easeType == EaseType.Out)      { return Mathf.Lerp(0, 1, Mathf.Sin(Mathf.Clamp01(_t) * Mathf.PI * 0.5f)); }
         
         return Mathf.SmoothStep(0, 1, _t);
     }
@@ -252,7 +252,7 @@ public class Tool : MonoBehaviour
                     break;
                     
                     case BlendType.Alpha:
-                    _cols[i].a = _color.a;
+                    _cols[i].a = _color.a / 255f;
                     break;
             }
         }

@@ -330,8 +330,8 @@ public class HUD : MonoBehaviour
 						Game.player.UpdateTwistAcceleration();
 					else
 						Debug.LogWarning("[ProcessButton: " + _b.type + " key " + _b.key + "] There is no player in scene!");
-					ChangeSpriteExceptKey(ButtonType.Sensitivity, _b.atlas.spriteIndex, _b.key);
-                    ChangeSprite(_b, _b.atlas.spriteIndex + 1);
+					ChangeSpriteExceptKey(ButtonType.Sensitivity, 36, _b.key);
+                    ChangeSprite(_b, 37);
                     StartCoroutine(Global.msg.UpdateText(MessageType.Note, Global.dat.notes[22] + Global.use.swipeSensitivity, TextEffect.Fade, 0f, 0.3f, 0.3f, -100f));
 				}
 				break;

@@ -167,10 +167,12 @@ public class Spawner : MonoBehaviour
         int sample = Global.snd.src[0].timeSamples;
         List<BeatPoint> beatPoints = Global.snd.track.beatData.beatPoints;
 
-        // the music went back: start again from the first beat
+        // the music went back: start again from the first beat not yet passed
         if (sample < previousSample)
         {
             currentBeatAdress = 0;
+            while (currentBeatAdress < beatPoints.Count && beatPoints[currentBeatAdress].sample < sample)
+                currentBeatAdress++;
             foreach (Row row in rows)
                 if (row.status == Status.Active) Free(row);
         }

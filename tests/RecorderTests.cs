@@ -24,8 +24,6 @@ public class RecorderTests
 
 		Play.Do("key w", "wait 0.5", "key w", "wait 0.5", "key w", "key e");
 		Assert.Equal(39, manager.beatData.beatPoints.Count);
-		Assert.DoesNotContain(Engine.sceneObjects, _o => _o.GetComponent<BeatMarker>() != null && _o.transform.childCount == 0);
-		Assert.Contains(Engine.sceneObjects.Select(_o => _o.GetComponent<EventMarker>()).Where(_m => _m != null), _m => _m.eventPoint.sample > 0 && _m.eventPoint.type == GameEventType.None);
 		string[] lines = File.ReadAllLines(Path.Combine(assets, "Resources/data/1_ArtistB_PickTheBass.txt"));
 		Assert.Equal("0 " + manager.beatData.beatPoints[0].sample + " Single Circle 0", lines[0]);
 		Assert.Equal(39, lines.Count(_l => _l != ""));

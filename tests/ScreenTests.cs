@@ -79,6 +79,7 @@ public class ScreenTests
 		Assert.Equal(15f, Global.tunnel.distance - distance, 2);
 
 		// bent: the far end leaves the axis, and each segment's far ring meets the next one's near ring
+		Global.use.random = 1f;  // a fixed stretch of noise: some random ones bend back onto the axis
 		Global.tunnel.amplitude = 6f;
 		Play.Do("wait 0.1");
 		TunnelSegment[] seg = Global.tunnel.seg;

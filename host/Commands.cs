@@ -99,7 +99,7 @@ public static class Commands
 			case "offset": if (beat != null) beat.OffsetPoint(_offset); else ev.OffsetPoint(_offset); break;
 			case "update": if (beat != null) beat.UpdateBeatPoint(); else ev.UpdateEventPoint(); break;
 			case "clone": if (beat != null) beat.CloneBeatPoint(); else ev.CloneEventPoint(); break;
-			case "remove": if (beat != null) beat.RemoveBeatPoint(); else ev.RemoveBeatPoint(); break;
+			case "remove": if (beat != null) beat.RemoveBeatPoint(); else ev.RemoveEventPoint(); break;
 			default: return "unknown marker action: " + _action + "\n";
 		}
 		Engine.Frame();

@@ -9,7 +9,7 @@ public class BeatManager : MonoBehaviour
     private const float SoundPlaneScale = 0.00005f;
     private const int NumOfBeatPointFields = 5;
     private const int NumOfEventPointFields = 5;
-    private const int TracksCount = 12;
+    private const int AnglesCount = 12;
 
     // MONOBEHAVIORS
     public static BeatManager mgr;
@@ -664,7 +664,7 @@ public class BeatManager : MonoBehaviour
         {
             // orb angle
 
-            float _angle = _bp.angleIndex * 360f / TracksCount + i * 360f / (int) _bp.profile;
+            float _angle = _bp.angleIndex * 360f / AnglesCount + i * 360f / (int) _bp.profile;
 
             // orb rotation
             Quaternion _rotation = Quaternion.Euler( 0,0, _angle );

@@ -62,7 +62,7 @@ public class EventMarker : MonoBehaviour
 		BeatManager.mgr.SaveEventData();
 	}
 	
-	public void RemoveBeatPoint()
+	public void RemoveEventPoint()
 	{
 		BeatManager.mgr.eventData.eventPoints.Remove(BeatManager.mgr.eventData.eventPoints[eventPoint.index]);
 		BeatManager.mgr.SortEventData();

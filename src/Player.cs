@@ -348,20 +348,20 @@ public class Player : MonoBehaviour
 
     void AnchorsInit()
     {              
-        int MeshRendererValue = Mathf.Max(profile, profileTransition);
+        int activeAnchorsCount = Mathf.Max(profile, profileTransition);
         
         for (int i = 0; i < anchors.Length; i++)
         {
-            anchors[i].isActive = anchors[i].index <= MeshRendererValue;                        
-            anchors[i].angle = 360f * i / MeshRendererValue;                                      
+            anchors[i].isActive = anchors[i].index <= activeAnchorsCount;                        
+            anchors[i].angle = 360f * i / activeAnchorsCount;                                      
             anchors[i].rot = Quaternion.Euler(0, 0, anchors[i].angle);
             anchors[i].pos = anchors[i].rot * anchorOffsetPos;
             
             anchors[i].t.localRotation = anchors[i].rot;            
             anchors[i].t.renderer.enabled = anchors[i].isActive;            
-            anchors[i].fx.renderer.enabled = (MeshRendererValue != 1) && anchors[i].isActive;
+            anchors[i].fx.renderer.enabled = (activeAnchorsCount != 1) && anchors[i].isActive;
             anchors[i].fx.localPosition = anchors[i].pos + anchors[i].pos.normalized * 0.1f;
-            anchors[i].joint.renderer.enabled = (MeshRendererValue > 2 || i < (MeshRendererValue - 1)) && anchors[i].isActive;
+            anchors[i].joint.renderer.enabled = (activeAnchorsCount > 2 || i < (activeAnchorsCount - 1)) && anchors[i].isActive;
         }
 
         for (int i = 0; i < anchors.Length; i++)

@@ -105,7 +105,7 @@ public class HUD : MonoBehaviour
 					for (int i=0, j = Global.snd.track.data.links.Count; i<j; i++)
 					{
 						// просмотр списка и разделение ссылок по онлайн/оффлайн
-						buttonOnlineStatus = (ButtonStatus)(Global.use.isOnline ? 1 : 2);
+						buttonOnlineStatus = Global.use.isOnline ? ButtonStatus.Active : ButtonStatus.Disabled;
 						
 						foreach(KeyValuePair<Collider, GuiButton> it in buttons)
 						if (it.Value.type == ButtonType.Link && it.Value.status != buttonOnlineStatus && it.Value.key == i)
@@ -134,7 +134,7 @@ public class HUD : MonoBehaviour
 				{
 					menuType = MenuType.Support;
 					SetStatus(MenuType.Main, ButtonStatus.Hidden, false);
-					buttonOnlineStatus = (ButtonStatus)(Global.use.isOnline ? 1 : 2);
+					buttonOnlineStatus = Global.use.isOnline ? ButtonStatus.Active : ButtonStatus.Disabled;
 					SetStatusWithKey(ButtonType.RateThisApp, buttonOnlineStatus, 0, true);
 					SetStatusWithKey(ButtonType.Games, buttonOnlineStatus, 0, true);
 					SetStatus(ButtonType.Mail, buttonOnlineStatus, true);

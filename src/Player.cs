@@ -118,9 +118,9 @@ public class Player : MonoBehaviour
 
     void UpdateMembrane()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < MaxAnchorsCount; i++)
         {               
-            membraneVertices[i] = anchors[4 - i - 1].t.position - membranePos + anchors[4 - i - 1].t.rotation * membraneOffset;
+            membraneVertices[i] = anchors[MaxAnchorsCount - i - 1].t.position - membranePos + anchors[MaxAnchorsCount - i - 1].t.rotation * membraneOffset;
             
             MeshFilter mf = membrane.GetComponent<MeshFilter>();
             mf.mesh.vertices = membraneVertices;
@@ -138,13 +138,13 @@ public class Player : MonoBehaviour
         membrane.renderer.material = playerMaterial;
         
         membraneMesh = new Mesh();
-        membraneVertices = new Vector3[4];
+        membraneVertices = new Vector3[MaxAnchorsCount];
                 
         int[] t = new int[6];
         
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < MaxAnchorsCount; i++)
         {
-            membraneVertices[i] = new Vector3(Mathf.Sin(Mathf.PI * 2 * i / 4), Mathf.Cos(Mathf.PI * 2 * i / 4), 0);
+            membraneVertices[i] = new Vector3(Mathf.Sin(Mathf.PI * 2 * i / MaxAnchorsCount), Mathf.Cos(Mathf.PI * 2 * i / MaxAnchorsCount), 0);
         }
         
         int n = 0;
@@ -435,7 +435,7 @@ public class Player : MonoBehaviour
         {
             if (anchor.isActive)
             {                          
-                anchor.fx.rotation = Global.tunnel.seg[4].noiseRotation * anchor.t.localRotation * anchorsRoot.localRotation;
+                anchor.fx.rotation = Global.tunnel.seg[PlayerPositionRingNumber].noiseRotation * anchor.t.localRotation * anchorsRoot.localRotation;
             }
         }
 
@@ -506,8 +506,8 @@ public class Player : MonoBehaviour
 
     void LateUpdate()
     {
-        t.position = Global.tunnel.seg[4].t.position;      
-        t.rotation = Global.tunnel.seg[8].noiseRotation;
+        t.position = Global.tunnel.seg[PlayerPositionRingNumber].t.position;      
+        t.rotation = Global.tunnel.seg[PlayerRotationRingNumber].noiseRotation;
 
         ProfileProcessor();
 

@@ -430,7 +430,7 @@ public class Sound : MonoBehaviour
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.05f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.05f * debugScaleY + debugOffsetY, 0.0f), Color.gray * 0.5f);
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.10f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.10f * debugScaleY + debugOffsetY, 0.0f), Color.gray);
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.15f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.15f * debugScaleY + debugOffsetY, 0.0f), Color.gray * 0.5f);
-                Debug.DrawLine(new Vector3(0.0f + debugOffsetX, DebugLineVisibleTime * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, DebugLineVisibleTime * debugScaleY + debugOffsetY, 0.0f), Color.gray);
+                Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.20f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.20f * debugScaleY + debugOffsetY, 0.0f), Color.gray);
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.25f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.25f * debugScaleY + debugOffsetY, 0.0f), Color.gray * 0.5f);
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.30f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.30f * debugScaleY + debugOffsetY, 0.0f), Color.gray);
                 Debug.DrawLine(new Vector3(0.0f + debugOffsetX, 0.35f * debugScaleY + debugOffsetY, 0.0f), new Vector3(10.0f, 0.35f * debugScaleY + debugOffsetY, 0.0f), Color.gray * 0.5f);

@@ -224,8 +224,8 @@ public class BeatManager : MonoBehaviour
                 _bp.index = _int;
 				int.TryParse(_bits[1], out _int);
                 _bp.sample = _int;
-                _bp.profile = (Profile)(int)System.Enum.Parse(typeof (Profile), _bits[2]);
-                _bp.shape = (Shape)(int)System.Enum.Parse(typeof (Shape), _bits[3]);
+                _bp.profile = (Profile)System.Enum.Parse(typeof (Profile), _bits[2]);
+                _bp.shape = (Shape)System.Enum.Parse(typeof (Shape), _bits[3]);
 			    int.TryParse(_bits[4], out _int);
 			    _bp.angleIndex = _int;
 				
@@ -267,7 +267,7 @@ public class BeatManager : MonoBehaviour
                 _ep.index = _int;
 				int.TryParse(_bits[1], out _int);
                 _ep.sample = _int;
-                _ep.type = (GameEventType)(int)System.Enum.Parse(typeof (GameEventType), _bits[2]);
+                _ep.type = (GameEventType)System.Enum.Parse(typeof (GameEventType), _bits[2]);
 
                 float.TryParse(_bits[3], out _float);
 			    _ep.keyFirst = _float;
@@ -420,7 +420,7 @@ public class BeatManager : MonoBehaviour
         statusE = EditorButtonStatus.Released;
 
         // beeper
-        src = gameObject.AddComponent<AudioSource>() as AudioSource;
+        src = gameObject.AddComponent<AudioSource>();
         src.clip = beep;
         src.volume = srcMain.volume;
 

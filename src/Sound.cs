@@ -120,8 +120,8 @@ public class Sound : MonoBehaviour
                     newPoint.index = intTemp;
                     int.TryParse(words[1], out intTemp);
                     newPoint.sample = intTemp;
-                    newPoint.profile = (Profile)(int)Enum.Parse(typeof(Profile), words[2]);
-                    newPoint.shape = (Shape)(int)Enum.Parse(typeof(Shape), words[3]);
+                    newPoint.profile = (Profile)Enum.Parse(typeof(Profile), words[2]);
+                    newPoint.shape = (Shape)Enum.Parse(typeof(Shape), words[3]);
                     int.TryParse(words[4], out intTemp);
                     newPoint.angleIndex = intTemp;
 
@@ -160,7 +160,7 @@ public class Sound : MonoBehaviour
                     newPoint.index = intTemp;
                     int.TryParse(words[1], out intTemp);
                     newPoint.sample = intTemp;
-                    newPoint.type = (GameEventType)(int)Enum.Parse(typeof(GameEventType), words[2]); ;
+                    newPoint.type = (GameEventType)Enum.Parse(typeof(GameEventType), words[2]);
                     float.TryParse(words[3], out floatTemp);
                     newPoint.keyFirst = floatTemp;
                     float.TryParse(words[4], out floatTemp);
